@@ -83,7 +83,7 @@ namespace cyreLor
                 return;
 
             // The layer is found by the measurement GUID kept in the layer's extended property.
-            var ly = actionState.Doc.GetLayerOnXProp(MsrmntFields.MsrmntGUID.ToString(), ((Guid)actionState.MsrmntId).ToString());
+            var ly = actionState.Doc.GetLayerOnXProp(MsrmntFields.MSRMNTGID.ToString(), ((Guid)actionState.MsrmntId).ToString());
 
             if (ly != null)
             {
@@ -247,14 +247,14 @@ namespace cyreLor
             if (msrmnt.MsrmntDataset != null)
                 MsrmntDataset = msrmnt.MsrmntDataset.Copy();
             Proj = msrmnt.Proj;
-            MsrmntId = msrmnt.gvGuid(MsrmntFields.MsrmntGUID);
+            MsrmntId = msrmnt.gvGuid(MsrmntFields.MSRMNTGID);
             Doc = msrmnt.MsrmntDoc;
             var layer = Doc.GetLayerOnXProp("MSRMNTGID", MsrmntId.ToString());
             
             var doc = new vdDocumentComponent().Document;
             Layer = doc.CopyLayerAction(layer);
             MsrmntType = msrmnt.GetType();
-            MsrmntDescr = msrmnt.gvStr(MsrmntFields.MSRMNTDescription);
+            MsrmntDescr = msrmnt.gvStr(MsrmntFields.MSRMNTDescr);
         }
         /// <summary>
         /// Builds a state with no dataset, for a measurement about to be deleted. The description

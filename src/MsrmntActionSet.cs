@@ -1,4 +1,3 @@
-using bririzoLib;
 using System;
 
 namespace cyreLor
