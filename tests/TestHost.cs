@@ -6,6 +6,8 @@ using System.Windows.Forms;
 using cyreLor;
 using exnLib;
 using Host;
+using ILVSLib;
+using ILVSLib.Notifications;
 using VectorDraw.Professional.vdObjects;
 using Xunit;
 
@@ -40,6 +42,23 @@ namespace tests
             var m = Add(descr, type, mct);
             m.Save(new MsrmntSaveParams { SaveMeasurementDoc = type != 0 });
             return m;
+        }
+
+        /// <summary>Starts recording the notices sent from now on.</summary>
+        public static List<INotificationMessage> Notices()
+        {
+            var rec = new NoticeRecorder();
+            NotificationsManager.AddNotificationClient(rec);
+            return rec.Messages;
+        }
+
+        class NoticeRecorder : INotificationClient
+        {
+            public readonly List<INotificationMessage> Messages = new List<INotificationMessage>();
+            public Guid NtfctnClientId { get { return Guid.Empty; } }
+            public Guid NtfctnGroupId { get { return Guid.Empty; } }
+            public NotificationClientClass NtfctnClass { get { return NotificationClientClass.DataModifications; } }
+            public bool HandleNotification(INotificationMessage message) { Messages.Add(message); return true; }
         }
 
         public DataRow Row(Guid id) { return Proj.Store.Tables[HostProject.Measurements].Rows.Find(id); }
