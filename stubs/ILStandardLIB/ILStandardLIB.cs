@@ -38,7 +38,7 @@ namespace ILStandardLIB
 
     public static class ilStandardLIB
     {
-        public static string ExecutingAssemblyFolder { get { return Path.GetDirectoryName(typeof(ilStandardLIB).Assembly.Location); } }
+        public static string ExecutingAssemblyFolder { get { return Path.GetDirectoryName(new Uri(typeof(ilStandardLIB).Assembly.CodeBase).LocalPath); } }
 
         /// <summary>The value of key in "Key=Value;Key=Value", or "".</summary>
         public static string ReadToken(string key, string source, string separator)
