@@ -42,40 +42,40 @@ namespace FlexCel.Core
     // The workbook itself; XlsFile only adds the constructor.
     public abstract class ExcelFile
     {
-        private XLWorkbook book;
-        private readonly List<TFlxFormat> formats = new List<TFlxFormat>();
-        private readonly List<IXLPicture> pictures = new List<IXLPicture>();
-        private readonly List<bool> lockAspect = new List<bool>();
+        private XLWorkbook m_Book;
+        private readonly List<TFlxFormat> m_Formats = new List<TFlxFormat>();
+        private readonly List<IXLPicture> m_Pictures = new List<IXLPicture>();
+        private readonly List<bool> m_LockAspect = new List<bool>();
 
-        private IXLWorksheet Sheet { get { return book.Worksheet(1); } }
+        private IXLWorksheet Sheet { get { return m_Book.Worksheet(1); } }
 
         public int DefaultFormatId { get { return 0; } }
 
         // A fresh copy each time, for the caller to change and pass to AddFormat.
         public TFlxFormat GetDefaultFormat { get { return new TFlxFormat(); } }
 
-        public int ObjectCount { get { return pictures.Count; } }
+        public int ObjectCount { get { return m_Pictures.Count; } }
 
         public void NewFile(int sheetCount)
         {
-            book = new XLWorkbook();
+            m_Book = new XLWorkbook();
             for (int i = 1; i <= sheetCount; i++)
-                book.AddWorksheet("Sheet" + i);
-            formats.Clear();
-            formats.Add(GetDefaultFormat);
-            pictures.Clear();
-            lockAspect.Clear();
+                m_Book.AddWorksheet("Sheet" + i);
+            m_Formats.Clear();
+            m_Formats.Add(GetDefaultFormat);
+            m_Pictures.Clear();
+            m_LockAspect.Clear();
         }
 
         public void Save(string fileName)
         {
-            book.SaveAs(fileName);
+            m_Book.SaveAs(fileName);
         }
 
         public int AddFormat(TFlxFormat fmt)
         {
-            formats.Add(new TFlxFormat { Format = fmt.Format, HAlignment = fmt.HAlignment });
-            return formats.Count - 1;
+            m_Formats.Add(new TFlxFormat { Format = fmt.Format, HAlignment = fmt.HAlignment });
+            return m_Formats.Count - 1;
         }
 
         public void SetCellValue(int row, int col, object value)
@@ -91,7 +91,7 @@ namespace FlexCel.Core
         public void SetCellValue(int row, int col, object value, int xf)
         {
             SetCellValue(row, col, value);
-            TFlxFormat fmt = formats[xf];
+            TFlxFormat fmt = m_Formats[xf];
             IXLStyle style = Sheet.Cell(row, col).Style;
             if (!string.IsNullOrEmpty(fmt.Format))
                 style.NumberFormat.Format = fmt.Format;
@@ -112,15 +112,15 @@ namespace FlexCel.Core
             ms.Position = 0;
             IXLPicture pic = Sheet.AddPicture(ms).MoveTo(Sheet.Cell(row, col));
             pic.Placement = XLPicturePlacement.MoveAndSize;  // FlexCel's default anchor
-            pictures.Add(pic);
-            lockAspect.Add(true);
+            m_Pictures.Add(pic);
+            m_LockAspect.Add(true);
         }
 
         // objectIndex is 1-based.
         public TImageProperties GetImageProperties(int objectIndex)
         {
-            IXLPicture pic = pictures[objectIndex - 1];
-            var props = new TImageProperties { ShapeName = pic.Name, LockAspectRatio = lockAspect[objectIndex - 1] };
+            IXLPicture pic = m_Pictures[objectIndex - 1];
+            var props = new TImageProperties { ShapeName = pic.Name, LockAspectRatio = m_LockAspect[objectIndex - 1] };
             props.Anchor.AnchorType = pic.Placement == XLPicturePlacement.Move
                 ? TFlxAnchorType.MoveAndDontResize : TFlxAnchorType.MoveAndResize;
             return props;
@@ -128,7 +128,7 @@ namespace FlexCel.Core
 
         public void SetImageProperties(int objectIndex, TImageProperties props)
         {
-            IXLPicture pic = pictures[objectIndex - 1];
+            IXLPicture pic = m_Pictures[objectIndex - 1];
             if (!string.IsNullOrEmpty(props.ShapeName))
             {
                 // Excel allows repeated shape names but ClosedXML does not: number repeats "name (2)", ...
@@ -137,7 +137,7 @@ namespace FlexCel.Core
                     name = props.ShapeName + " (" + k + ")";
                 pic.Name = name;
             }
-            lockAspect[objectIndex - 1] = props.LockAspectRatio;
+            m_LockAspect[objectIndex - 1] = props.LockAspectRatio;
             pic.Placement = props.Anchor.AnchorType == TFlxAnchorType.MoveAndDontResize
                 ? XLPicturePlacement.Move : XLPicturePlacement.MoveAndSize;
         }

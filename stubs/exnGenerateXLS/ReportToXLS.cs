@@ -22,27 +22,27 @@ namespace exnGenerateXLS
 
     public class ReportToXLS
     {
-        private readonly DataSet ds;
-        private readonly string templateFile;
-        private readonly Action<CellValueInfo> onGetCellValue;
+        private readonly DataSet m_Ds;
+        private readonly string m_TemplateFile;
+        private readonly Action<CellValueInfo> m_OnGetCellValue;
 
         // reserved is unused.
         public ReportToXLS(DataSet ds, string templateFile, object reserved, Action<CellValueInfo> onGetCellValue)
         {
-            this.ds = ds;
-            this.templateFile = templateFile;
-            this.onGetCellValue = onGetCellValue;
+            m_Ds = ds;
+            m_TemplateFile = templateFile;
+            m_OnGetCellValue = onGetCellValue;
         }
 
         // Writes the first table below what the template's first sheet already holds, then saves as fileName.
         public void CreateXLS(string fileName)
         {
-            using (var book = new XLWorkbook(templateFile))
+            using (var book = new XLWorkbook(m_TemplateFile))
             {
                 IXLWorksheet sheet = book.Worksheet(1);
                 IXLRow lastRow = sheet.LastRowUsed();
                 int row = lastRow == null ? 1 : lastRow.RowNumber() + 1;
-                DataTable table = ds.Tables[0];
+                DataTable table = m_Ds.Tables[0];
                 foreach (DataRow dataRow in table.Rows)
                 {
                     for (int c = 0; c < table.Columns.Count; c++)
@@ -74,8 +74,8 @@ namespace exnGenerateXLS
         private void PutImage(IXLWorksheet sheet, IXLCell cell, DataRow dataRow)
         {
             var info = new CellValueInfo { CellValueType = CellValueType.Image, TableRow = dataRow, WidthInPixels = 60, HeightInPixels = 20 };
-            if (onGetCellValue != null)
-                onGetCellValue(info);
+            if (m_OnGetCellValue != null)
+                m_OnGetCellValue(info);
             Image img = info.value as Image;
             if (img == null)
                 return;
