@@ -58,7 +58,7 @@ namespace tests
             Set(t, 6, 0, "Total");
             Set(t, 6, 2, "", CellType.SubTotal, "4");
 
-            var blk = new vdBlock { Name = "Shape1" };
+            var blk = new vdBlock { Name = "Shape1 of a long measurement table" };
             blk.SetUnRegisterDocument(h.Doc);
             blk.Entities.Add(new vdRect(h.Doc, new gPoint(0, 0), 40, 10, 0));
             h.Doc.Blocks.Add(blk);
@@ -93,7 +93,7 @@ namespace tests
             Assert.Equal(new[] { "ROUND(2*3.5,2)", "-ROUND(2*3,2)", "ROUND(SUM(C3:C6),2)" }, Formulas(ws, 5, 3));
             Assert.Equal(Chars.Select(n => 78 * n * 10 / 256.0), Enumerable.Range(1, 4).Select(c => ws.Column(c).Width));
             var pic = Assert.Single(ws.Pictures);
-            Assert.Equal(new object[] { "D3", "Shape1", 60, 20, XLPicturePlacement.Move },
+            Assert.Equal(new object[] { "D3", "Shape1 of a long measurement ta", 60, 20, XLPicturePlacement.Move },
                 new object[] { pic.TopLeftCell.Address.ToString(), pic.Name, pic.Width, pic.Height, pic.Placement });
         }
 

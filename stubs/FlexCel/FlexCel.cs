@@ -131,10 +131,12 @@ namespace FlexCel.Core
             IXLPicture pic = m_Pictures[objectIndex - 1];
             if (!string.IsNullOrEmpty(props.ShapeName))
             {
-                // Excel allows repeated shape names but ClosedXML does not: number repeats "name (2)", ...
-                string name = props.ShapeName;
+                // Excel allows long and repeated shape names but ClosedXML does not: names are cut to
+                // 31 characters and repeats numbered "name (2)", ...
+                string shape = props.ShapeName.Length > 31 ? props.ShapeName.Substring(0, 31) : props.ShapeName;
+                string name = shape;
                 for (int k = 2; !name.Equals(pic.Name, StringComparison.OrdinalIgnoreCase) && Sheet.Pictures.Contains(name); k++)
-                    name = props.ShapeName + " (" + k + ")";
+                    name = shape.Substring(0, Math.Min(shape.Length, 27)) + " (" + k + ")";
                 pic.Name = name;
             }
             m_LockAspect[objectIndex - 1] = props.LockAspectRatio;
