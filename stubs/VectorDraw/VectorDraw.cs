@@ -56,7 +56,7 @@ namespace VectorDraw.Geometry
 
 namespace VectorDraw.Professional.Constants
 {
-    public enum VdConstLineWeight { LW_BYLAYER = -1, LW_0 = 0, LW_25 = 25, LW_50 = 50 }
+    public enum VdConstLineWeight { LW_25 = 25, LW_50 = 50 }
     public enum VdConstPlineFlag { PLFLAG_OPEN = 0, PLFLAG_CLOSE = 1 }
 }
 
