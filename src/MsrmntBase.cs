@@ -550,6 +550,7 @@ namespace cyreLor
 
             bool bSaveSuccessful = true;
             bool SaveIndependenly = msrmntSaveParams == null;
+            bool bActionAdded = false;
 
             try
             {
@@ -572,7 +573,10 @@ namespace cyreLor
                     // action list.
                     if (m_MsrmntSaveParams.Action != null)
                         if (this.gvInt(MsrmntFields.MSRMNTType) != 0)
+                        {
                             m_MsrmntSaveParams.Action.Actions.Add(m_MsrmntSaveParams.Action, this);
+                            bActionAdded = true;
+                        }
                 }
                 else
                 {
@@ -597,10 +601,10 @@ namespace cyreLor
                     }
                     catch
                     {
-                        // If the write fails, the undo entry added above is removed before
+                        // If the write fails, the undo entry added above, if any, is removed before
                         // rethrowing, so the undo list never holds an action for data that was not
                         // stored.
-                        if (m_MsrmntSaveParams.Action != null)
+                        if (bActionAdded)
                             m_MsrmntSaveParams.Action.Actions.DeleteLast();
                         throw;
                     }

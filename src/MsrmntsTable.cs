@@ -256,6 +256,7 @@ namespace cyreLor
         return null;
       vdInsert BlkIns = null;
       vdRect rc = null;
+      vdDocumentComponent docComp = null;
       try
       {
         // The block is inserted temporarily into its own document so it can be measured and
@@ -283,7 +284,8 @@ namespace cyreLor
           , 0);
         BlkIns.Update();
 
-        vdDocument d = new vdDocumentComponent().Document;
+        docComp = new vdDocumentComponent();
+        vdDocument d = docComp.Document;
         vdSelection sel_ = new vdSelection();
         sel_.SetUnRegisterDocument(d);
         //Selection added only for temperary use
@@ -306,6 +308,7 @@ namespace cyreLor
         var imgDef = vdDocumentExt.GetRegionImageDefinitionFromVector(d, regionEnts, "row" + Guid.NewGuid().ToString(), d.ActiveLayOut.Entities.GetBoundingBox(false, true, false), 0, imgHeight);
         var MemSt = new MemoryStream();
         imgDef.Image.Save(MemSt, ImageFormat.Bmp);
+        imgDef.Image.Dispose();
         MemSt.Position = 0;
         return MemSt.ToArray();
       }
@@ -317,6 +320,8 @@ namespace cyreLor
           rc.Deleted = true;
           cellBlock.Document.ClearEraseItems();
         }
+        if (docComp != null)
+          docComp.Dispose();
       }
     }
 
@@ -334,7 +339,8 @@ namespace cyreLor
         {
           var MemSt = new MemoryStream((byte[])img);
           MemSt.Position = 0;
-          cvInfo.value = new Bitmap(Bitmap.FromStream(MemSt));
+          using (var imgFromStream = Bitmap.FromStream(MemSt))
+            cvInfo.value = new Bitmap(imgFromStream);
         }
       }
     }
@@ -523,7 +529,9 @@ namespace cyreLor
       imgProps.LockAspectRatio = false;
       xls.SetImageProperties(xls.ObjectCount, imgProps);
 
-      return img.Height;
+      int imgHeight = img.Height;
+      img.Dispose();
+      return imgHeight;
     }
 
     private void SetColumnWidths(ExcelFile xls)

@@ -362,9 +362,16 @@ namespace VectorDraw.Professional.vdFigures
 
 namespace VectorDraw.Professional.Components
 {
-    public class vdDocumentComponent
+    public class vdDocumentComponent : System.ComponentModel.Component
     {
         public vdDocument Document { get; } = new vdDocument();
+
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing)
+                Document.ClearAll();
+            base.Dispose(disposing);
+        }
     }
 }
 
