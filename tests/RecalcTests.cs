@@ -133,15 +133,18 @@ namespace tests
             File.Delete(file);
             using (var p = Process.Start(new ProcessStartInfo("mono", "example.exe Debug debugMeasurements") { WorkingDirectory = dir, UseShellExecute = false, RedirectStandardError = true }))
             {
-                for (int i = 0; i < 600 && !File.Exists(file); i++)
+                // It waits on its "saved in" message once the workbook is written, which nobody answers here.
+                XLWorkbook book = null;
+                for (int i = 0; i < 600 && book == null && !p.HasExited; i++)
+                {
                     System.Threading.Thread.Sleep(100);
-                System.Threading.Thread.Sleep(500);
+                    try { book = new XLWorkbook(file); } catch (Exception) { }
+                }
                 if (p.HasExited) throw new Exception(p.StandardError.ReadToEnd());
-                // It then waits on its "saved in" message, which nobody answers here.
                 p.Kill();
+                using (book)
+                    Assert.Single(book.Worksheets);
             }
-            using (var book = new XLWorkbook(file))
-                Assert.Single(book.Worksheets);
         }
     }
 }
