@@ -62,7 +62,7 @@ namespace cyreLor
         /// </summary>
         protected void ClearEmptyEntries<T>(BindingList<T> nodes, bool clearSheets)
         {
-            int minNodeType = clearSheets ? 3 : 2;
+            int minNodeType = clearSheets ? MsrmntTreeNodeType.NodeIsMsrmnt : MsrmntTreeNodeType.NodeIsSheet;
             bool removed;
             // Removing inside a foreach invalidates the enumerator, so each pass removes one node
             // and restarts. Pruning a leaf can leave its parent childless, and the next pass
