@@ -83,7 +83,7 @@ namespace cyreLor
                 return;
 
             // The layer is found by the measurement GUID kept in the layer's extended property.
-            var ly = actionState.Doc.GetLayerOnXProp(MsrmntFields.MSRMNTGID.ToString(), ((Guid)actionState.MsrmntId).ToString());
+            var ly = actionState.Doc.GetLayerOnXProp(MsrmntFields.MSRMNTGID.ToString(), actionState.MsrmntId.ToString());
 
             if (ly != null)
             {

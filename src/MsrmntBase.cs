@@ -419,7 +419,7 @@ namespace cyreLor
         protected void AfterLoad()
         {
             if (TblMsrmnt.Rows.Count == 1)
-                MsrmntValueOriginal = MSRMNTValue.o2d();
+                MsrmntValueOriginal = MSRMNTValue;
             else
                 MsrmntValueOriginal = 0;
         }

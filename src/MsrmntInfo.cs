@@ -99,7 +99,7 @@ namespace cyreLor
                 if (isArea)
                     vdDoc.ResetAreaHatch();
             }
-            using (MsrmntInfoFrm frmMsrmntInfo = new MsrmntInfoFrm(Guid.Empty, m_Pl.GetInfo((int)vdDoc.DrawingPropsOfSheet(m_DrngControl.Proj).DecimalsNo)))
+            using (MsrmntInfoFrm frmMsrmntInfo = new MsrmntInfoFrm(Guid.Empty, m_Pl.GetInfo(vdDoc.DrawingPropsOfSheet(m_DrngControl.Proj).DecimalsNo)))
             {
                 frmMsrmntInfo.ShowDialog();
                 // The polyline is only temporary and is removed once the dialog closes.

@@ -199,7 +199,7 @@ namespace cyreLor
       {
         // Only rows whose first cell is tagged as DetailRow are exported. Title, header and sum
         // rows are skipped.
-        if (vdPrimaryExt.GetXPropStr((vdPrimary)m_Tbl.GetCell(r, 0), xpropRowType) != ((int)(DetailRow)).ToString())
+        if (vdPrimaryExt.GetXPropStr(m_Tbl.GetCell(r, 0), xpropRowType) != DetailRow.ToString())
           continue;
         DataRow dtRow = tbl.NewRow();
         for (int c = 0; c < m_Tbl.Columns; c++)
@@ -337,7 +337,7 @@ namespace cyreLor
         var img = BlockToBitmap(measCell, cvInfo.WidthInPixels, cvInfo.HeightInPixels);
         if (img != null)
         {
-          var MemSt = new MemoryStream((byte[])img);
+          var MemSt = new MemoryStream(img);
           MemSt.Position = 0;
           using (var imgFromStream = Bitmap.FromStream(MemSt))
             cvInfo.value = new Bitmap(imgFromStream);
@@ -447,7 +447,7 @@ namespace cyreLor
       // The view size is set to the bitmap height here and is replaced below by 1.25 times the
       // larger block side, leaving a margin around the drawing.
       vdRnd.ViewSize = bmpHeight;
-      vdRnd.ViewCenter = new gPoint((double)vdRnd.Width / 2.0D, (double)vdRnd.Height / 2.0D);
+      vdRnd.ViewCenter = new gPoint(vdRnd.Width / 2.0D, vdRnd.Height / 2.0D);
       vdRnd.Palette = doc.Palette.AsSystemPalette();
       vdRnd.Init();
       vdRnd.StartDraw(false);
@@ -518,7 +518,7 @@ namespace cyreLor
       Box cldCellBox = new Box(new gPoint(cell.BoundingBox.Left, cell.BoundingBox.Bottom), new gPoint(cell.BoundingBox.Right, cell.BoundingBox.Top));
       // The image is 20 px high and its width follows the cell's aspect ratio, at least 1 px.
       // Example: a cell of 60×20 gives 60 px.
-      int imgWidthInPixels = (int)Math.Round((double)imgInPixels * cldCellBox.Width / cldCellBox.Height);
+      int imgWidthInPixels = (int)Math.Round(imgInPixels * cldCellBox.Width / cldCellBox.Height);
       imgWidthInPixels = imgWidthInPixels == 0 ? 1 : imgWidthInPixels;
       Bitmap img = GetBlockImage(cell.CustomBlock, imgWidthInPixels, imgInPixels);
       xls.AddImage(cell.CellID.Row + 1, cell.CellID.Column + 1, img);
