@@ -158,8 +158,7 @@ namespace cyreLor
                     break;
             }
 
-            MsrmntBase msrmnt = LoadMeasurement(operationId, proj, new Guid(vdLayerExt.MeasurementGID(lr)), mct, lr.Document);
-            return msrmnt;
+            return LoadMeasurement(operationId, proj, new Guid(vdLayerExt.MeasurementGID(lr)), mct, lr.Document);
         }
         #endregion
 

@@ -472,7 +472,6 @@ namespace cyreLor
         double h = insRef.BoundingBox.Height;
         double w = insRef.BoundingBox.Width;
         double maxBlRez = Math.Max(h, w);
-        double minBlRez = Math.Min(h, w);
         insRef.InsertionPoint = new gPoint(0, 0, 0);
         vdRnd.ViewSize = maxBlRez * 1.25;
         vdRnd.ViewCenter = new gPoint(insRef.BoundingBox.MidPoint);

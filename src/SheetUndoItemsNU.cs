@@ -59,10 +59,7 @@ namespace cyreLor
                 m_DocInDB.EnsureDefaults();
             }
             else
-            {
-                vdDocumentComponent docCom = new vdDocumentComponent();
-                m_DocInDB = docCom.Document;
-            }
+                m_DocInDB = new vdDocumentComponent().Document;
             foreach (vdLayer layer in m_CurrentDoc.Layers)
                 if (!string.IsNullOrEmpty(vdLayerExt.MeasurementGID(layer)))
                     vdDocumentExt.CopyLayerAction(m_DocInDB, layer, null);
@@ -75,10 +72,7 @@ namespace cyreLor
         {
             if (doc == null) return;
             if (m_DocInDB == null)
-            {
-                vdDocumentComponent docCom = new vdDocumentComponent();
-                m_DocInDB = docCom.Document;
-            }
+                m_DocInDB = new vdDocumentComponent().Document;
 
             vdLayer lr = vdDocumentExt.GetLayerOnXProp(m_DocInDB, MsrmntFields.MSRMNTGID.ToString(), msrmntId.ToString());
             if (lr != null)
