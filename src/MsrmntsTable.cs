@@ -359,10 +359,10 @@ namespace cyreLor
 
     private void TableToXls(IProjectDomainExt proj, string tblName, string fileName)
     {
-      string drawingDir = ilStandardLIB.ExecutingAssemblyFolder + @"\Templates\RebarTables\";
-      string xlsRebarsFile = drawingDir + vdPrimaryExt.GetXPropStr(m_Tbl, xpropRebarsTableSpecCode) + ".xlsx";
+      string templatesDir = ilStandardLIB.ExecutingAssemblyFolder + @"\Templates\RebarTables\";
+      string xlsRebarsFile = templatesDir + vdPrimaryExt.GetXPropStr(m_Tbl, xpropRebarsTableSpecCode) + ".xlsx";
       if (!File.Exists(xlsRebarsFile))
-        xlsRebarsFile = drawingDir + @"\DefaultTemplate.xlsx";
+        xlsRebarsFile = templatesDir + @"\DefaultTemplate.xlsx";
       if (!File.Exists(xlsRebarsFile))
         ilLIB.MessageExceptionRsrc("TemplateNotFound");
 
