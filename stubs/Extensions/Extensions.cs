@@ -2,6 +2,7 @@
 using System.Data;
 using System.Globalization;
 using System.Linq;
+using ILStandardLIB;
 
 namespace Extensions
 {
@@ -14,11 +15,7 @@ namespace Extensions
             return ds.Tables.Cast<DataTable>().Any(t => !ignore.Contains(t.TableName) && t.GetChanges() != null);
         }
 
-        public static int ToIntegerV2(this string s)
-        {
-            int i;
-            return int.TryParse(s, out i) ? i : 0;
-        }
+        public static int ToIntegerV2(this string s) { return s.s2i(0); }
 
         public static double ToDoubleV2(this string s)
         {

@@ -37,11 +37,7 @@ namespace ILVSLib
             return Color.FromArgb(255, m_Random.Next(256), m_Random.Next(256), m_Random.Next(256));
         }
 
-        public static int ToInt(string s)
-        {
-            int i;
-            return int.TryParse(s, out i) ? i : 0;
-        }
+        public static int ToInt(string s) { return s.s2i(0); }
 
         /// <summary>The chosen file, or "" when cancelled; a file open elsewhere is refused with the rsrcKey message.</summary>
         public static string GetFileToSave(string filter, string defaultFile, string rsrcKey)

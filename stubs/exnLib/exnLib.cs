@@ -236,7 +236,7 @@ namespace exnLib
             return lr;
         }
 
-        /// <summary>Figures drawn from now on are hatched with clr.</summary>
+        /// <summary>Keeps the hatch colour on the document while an area is measured; nothing is drawn here.</summary>
         public static void SetAreaHatch(this vdDocument doc, vdColor clr, bool solid)
         {
             doc.SetXProp(xpropAreaHatch, clr);
@@ -281,7 +281,7 @@ namespace exnLib
         public vdAlcCell GetCell(int row, int col) { return m_Cells[row, col]; }
         public override Box BoundingBox
         {
-            get { return Box.Of(m_Cells.Cast<vdAlcCell>().SelectMany(c => new[] { c.BoundingBox.UpperLeft, new gPoint(c.BoundingBox.Right, c.BoundingBox.Bottom) })); }
+            get { return Box.Of(m_Cells.Cast<vdAlcCell>().SelectMany(c => c.BoundingBox.Corners)); }
         }
     }
 
